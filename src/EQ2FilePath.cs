@@ -142,6 +142,7 @@ namespace EvvaRo.EQ2.FilePath
                         }
                     }
                 }
+                r.Close();
             }
             // Ugh, let's just not spill beer on us here
             if (this.skinname == null) this.skinname = "Default";

@@ -71,9 +71,12 @@ namespace EvvaRo.EQ2.FilePath.Tests
         [Fact]
         public void SkinAndSubfolderAreReadFromEq2Ini()
         {
-            EQ2FilePath p = Tool(Folder(true, "cl_ui_skinname Fancy", "cl_ui_subdir MyUI"), null);
+            string dir = Folder(true, "cl_ui_skinname Fancy", "cl_ui_subdir MyUI");
+            EQ2FilePath p = Tool(dir, null);
             Assert.Equal("Fancy", p.Skin);
             Assert.Equal("MyUI", p.Subdir);
+            // eq2.ini is closed once read, so the game can write it again.
+            File.WriteAllText(Path.Combine(dir, "eq2.ini"), "");
         }
 
         [Fact]
